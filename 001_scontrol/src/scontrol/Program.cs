@@ -22,7 +22,7 @@ namespace scontrol
 
             // Щоб для форми встановити іконку.
             System.Drawing.Icon appIcon = System.Drawing.Icon.ExtractAssociatedIcon(System.Reflection.Assembly.GetExecutingAssembly().Location);
-            typeof(Form).GetField("defaultIcon", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, appIcon);
+            typeof(Form).GetField("defaultIcon", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)?.SetValue(null, appIcon);
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);

@@ -7,7 +7,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 using System.IO;
-using SevenZip;
 using System.Threading;
 using System.Resources;
 

@@ -11,7 +11,7 @@ namespace update
         /// The options value is OR-ed into the access mask to pick the 32- or 64-bit view. Returns
         /// null on a null parent, a zero handle or any open failure.
         /// </summary>
-        public static RegistryKey OpenSubKey(RegistryKey parentKey, string subKeyName, bool writable, RegWow64Options options)
+        public static RegistryKey OpenSubKey(this RegistryKey parentKey, string subKeyName, bool writable, RegWow64Options options)
         {
             if (parentKey == null || GetRegistryKeyHandle(parentKey) == IntPtr.Zero)
                 return null;

@@ -103,6 +103,8 @@ namespace update
             catch { }
             // Copying SelectedRtf keeps the source's fonts and colors. It replaces the current
             // selection in the target, and this happens even if positioning above failed.
+            // Mono's SelectAll selects nothing right after Rtf is set unless the caret was placed.
+            source.SelectionStart = 0;
             source.SelectAll();
             richTextBox.SelectedRtf = source.SelectedRtf;
             

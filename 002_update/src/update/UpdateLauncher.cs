@@ -8,6 +8,12 @@ namespace update
     /// </summary>
     static class UpdateLauncher
     {
+        [System.STAThread]
+        static void Main(string[] args)
+        {
+            MainProc(args);
+        }
+
         public static void SetUkUaCulture()
         {
             UpdateProgram.SetUkUaCulture();

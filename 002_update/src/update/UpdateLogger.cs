@@ -38,6 +38,10 @@ namespace update
             {
                 MELVILIA.Config.Logger.LogDir = Path.GetDirectoryName(UpdGlobals.LogFile);
             }
+
+            // LOG\log.config of the install may set a more detailed level.
+            if (MELVILIA.Config.Logger.LogDir != null)
+                MELVILIA.Config.Logger.LoadConfig();
         }
 
         /// <summary>

@@ -14,7 +14,6 @@ using Microsoft.Win32;
 using ZvitInterface.Utl;
 using MELVILIA.Config;
 using MELVILIA.Common;
-using update.UnpackFromFile;
 
 namespace update
 {
@@ -334,9 +333,9 @@ namespace update
                 if ( Utils.Is1C( UpdGlobals.ZvitDir ) ) {
                     // Sets the private static Form.defaultIcon through reflection, so every form
                     // gets the product icon without setting it on each one.
-                    typeof(Form).GetField("defaultIcon", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, update.Properties.Resources._1CZVIT);
+                    typeof(Form).GetField("defaultIcon", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, update.Properties.Resources._1CZVIT);
                 } else {
-                    typeof(Form).GetField("defaultIcon", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, update.Properties.Resources.new_soti);
+                    typeof(Form).GetField("defaultIcon", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, update.Properties.Resources.new_soti);
                 }
 
                 // Waits for a parent "update" process to exit first, so the two do not work on the

@@ -14,7 +14,7 @@ namespace MELVILIA.Config
 
         public static XmlDocument GetGblConfig()
         {
-            return GetConfig(AppDomain.CurrentDomain.BaseDirectory, CFG_DIR + @"\" + GBL_CFG_FNAME);
+            return GetConfig(AppDomain.CurrentDomain.BaseDirectory, Path.Combine(CFG_DIR, GBL_CFG_FNAME));
         }
 
         /// <summary> Проверка блокировки файла глобального конфига </summary>
@@ -47,7 +47,7 @@ namespace MELVILIA.Config
 
         public static XmlDocument GetGblConfig(string dir)
         {
-            return GetConfig(dir, CFG_DIR + @"\" + GBL_CFG_FNAME);
+            return GetConfig(dir, Path.Combine(CFG_DIR, GBL_CFG_FNAME));
         }
 
         /// <summary> Получить файл конфигурации </summary>

@@ -1,0 +1,13 @@
+using System.Security.Cryptography;
+
+namespace ZvitInterface.Utl
+{
+  public static class ZvitMD5
+  {
+    public static byte[] ComputeHash(byte[] data)
+    {
+      using (MD5 md5 = MD5.Create())
+        return md5.ComputeHash(data);
+    }
+  }
+}

@@ -76,6 +76,8 @@ namespace update.MessageToMain
       }
       else
         bw.Write( (short)0 );
+
+      bw.Write( (byte)( UseProxy ? 1 : 0 ) );
     }
   }
 }

@@ -71,6 +71,12 @@ namespace scontrol
                 {
                     try
                     {
+                                // startac runs the service under LocalSystem.
+                                if (resetAccount && !SvcConfig.SetServiceAccountName(sc.ServiceName, "LocalSystem"))
+                                {
+                                    throw new InvalidOperationException("Не вдалося встановити обліковий запис LocalSystem для служби " + _SvcName);
+                                }
+
                                 if (sc.Status != ServiceControllerStatus.Running)
                                 {
                                     sc.Start();

@@ -829,7 +829,7 @@ namespace update
         /// Per-item delete and replace errors are logged and skipped. Any other exception aborts
         /// the rest of the list.
         /// </summary>
-        private static void DeleteList(string pathRoot)
+        internal static void DeleteList(string pathRoot)
         {
             try
             {

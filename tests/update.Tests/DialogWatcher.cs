@@ -16,6 +16,7 @@ namespace update.Tests
         readonly Dictionary<string, DialogResult> _Answers = new Dictionary<string, DialogResult>();
         readonly HashSet<Form> _Answered = new HashSet<Form>();
         public readonly List<string> Messages = new List<string>();
+        public int Answered;
 
         public DialogWatcher(params object[] formAndResult)
         {
@@ -40,6 +41,7 @@ namespace update.Tests
                 {
                     if (!_Answered.Add(form))
                         continue;
+                    Answered++;
                     var text = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
                     if (text != null)
                         Messages.Add((string)text.GetValue(form));

@@ -35,5 +35,18 @@ namespace update.Tests
             Assert.False(stopped);
             Assert.Equal("stop ZSvc", File.ReadAllText(Path.Combine(zvit, "scontrol.args")).Trim());
         }
+
+        [Fact]
+        public void StartBoundApplicationsStartsTheMainProgram()
+        {
+            string log = Path.Combine(TestEnv.Host, "LOG", "ezvit.log");
+            File.Delete(log);
+            TestEnv.Args("-o", "Final", "-z", TestEnv.Host);
+
+            ServiceControl.StartBoundApplications();
+
+            TestEnv.WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains("ezvit started"));
+            Assert.Contains("ezvit started", File.ReadAllText(log));
+        }
     }
 }

@@ -106,7 +106,14 @@ namespace update
             // Mono's SelectAll selects nothing right after Rtf is set unless the caret was placed.
             source.SelectionStart = 0;
             source.SelectAll();
-            richTextBox.SelectedRtf = source.SelectedRtf;
+            try
+            {
+                richTextBox.SelectedRtf = source.SelectedRtf;
+            }
+            catch (NullReferenceException)
+            {
+                // Mono fails to place the caret after an insert at the start; the text is in by then.
+            }
             
         }
 

@@ -28,7 +28,7 @@ namespace update.Tests
         }
 
         static string _Host;
-        public static int Port;
+        static int Port;
 
         /// <summary>
         /// The install that in-process tests share: global.xml with the update server on this

@@ -24,7 +24,7 @@ namespace update.Tests
         /// <summary>
         /// Unpacks the list as the Unpack job does and gives the unpacked folder.
         /// </summary>
-        static string Unpack(string fileList, DialogWatcher dialogs = null)
+        static string Unpack(string fileList)
         {
             TestEnv.Args("-o", "Unpack", "-f", fileList, "-z", TestEnv.Host);
             using (Form form = UpdateOperations.GetUnpackForm(false, fileList))

@@ -65,11 +65,7 @@ namespace update
 
         private static byte[] ReadBlock(BinaryReader reader)
         {
-            int len = reader.ReadInt32();
-            Stream s = reader.BaseStream;
-            if (len < 0 || len > s.Length - s.Position)
-                throw new InvalidDataException(Properties.Resources.WrongFormat);
-            return reader.ReadBytes(len);
+            return reader.ReadBytes(FormUnpack.ReadBlockLength(reader));
         }
     }
 }

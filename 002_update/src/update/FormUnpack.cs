@@ -485,7 +485,7 @@ namespace update
 		/// Rejects negative lengths and lengths past the end of the stream, so a corrupt prefix
 		/// throws InvalidDataException before any buffer is allocated.
 		/// </summary>
-		private static int ReadBlockLength(BinaryReader reader)
+		internal static int ReadBlockLength(BinaryReader reader)
 		{
 			int len = reader.ReadInt32();
 			Stream s = reader.BaseStream;

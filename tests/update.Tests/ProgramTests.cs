@@ -2,6 +2,7 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using MELVILIA.Config;
+using Microsoft.Win32;
 using Xunit;
 
 namespace update.Tests
@@ -28,7 +29,7 @@ namespace update.Tests
         }
 
         [Fact]
-        public void PackHidesGlobalConfigOnceAndItStaysReadable()
+        public void PackHidesGlobalConfigOnceAndSetsFileAssociation()
         {
             string install = TestEnv.NewStandInInstall("11.01.001");
             try
@@ -42,6 +43,10 @@ namespace update.Tests
                 Assert.True(ZvitConfig.ReadHiddenFileBytes(config, out xml));
                 Assert.StartsWith("<?xml", Encoding.UTF8.GetString(xml));
                 Assert.Equal("11.01.001", ZvitConfig.GetGblValue(ZvitConfig.GetGblConfig(install), "VERSION"));
+
+                // The start associates .upd files with this update.exe for the current user.
+                using (RegistryKey command = Registry.CurrentUser.OpenSubKey(@"Software\Classes\update.upd\shell\open\command"))
+                    Assert.Equal("\"" + Path.Combine(install, "update.exe") + "\" --install \"%1\"", command.GetValue(""));
             }
             finally
             {

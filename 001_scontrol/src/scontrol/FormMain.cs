@@ -82,11 +82,16 @@ namespace scontrol
                                     sc.Start();
                                 }
 
+                                // A service that stops during its start, or does not start in a minute, fails.
+                                int sleepCount = 0;
                                 while (sc.Status != ServiceControllerStatus.Running)
                                 {
                                     Thread.Sleep(1000);
 
                                     sc.Refresh();
+
+                                    if (sc.Status == ServiceControllerStatus.Stopped || ++sleepCount == 60)
+                                        throw new InvalidOperationException("Служба " + _SvcName + " не запустилася");
                                 }
 
                                 _RetCode = RetCode.Ok;
@@ -116,7 +121,7 @@ namespace scontrol
 
             foreach (var sc in sl)
             {
-                if (string.Equals(sc.ServiceName.Trim(), _SvcName))
+                if (string.Equals(sc.ServiceName.Trim().ToUpper(), _SvcName.Trim().ToUpper()))
                 {
                     try
                     {
@@ -128,7 +133,11 @@ namespace scontrol
                         {
                             ManagementObject opsMgmt = new ManagementObject("Win32_service.Name='" + sc.ServiceName + "'");
 
-                            Process.GetProcessById((int)((uint)opsMgmt.GetPropertyValue("ProcessId"))).WaitForExit();
+                            // A shared host process keeps running after its service stops: the status decides.
+                            if ((sc.ServiceType & ServiceType.Win32ShareProcess) != 0)
+                                sc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(60));
+                            else
+                                Process.GetProcessById((int)((uint)opsMgmt.GetPropertyValue("ProcessId"))).WaitForExit();
                         }
                         catch (Exception exp)
                         {

@@ -82,6 +82,9 @@ namespace MELVILIA.Config
                             totalRead += read;
                             downloadProgressDelegate?.Invoke(totalRead, length);
                         }
+                        // A connection closed before the announced length leaves a truncated file.
+                        if (totalRead < length)
+                            throw new IOException("Завантажено " + totalRead + " з " + length + " байт");
                     }
                     if (File.Exists(filePath))
                         File.Delete(filePath);
@@ -191,7 +194,9 @@ namespace MELVILIA.Config
                     using (var p = Process.Start(psi))
                     {
                         p.WaitForExit();
-                        exitCode = p.ExitCode;
+                        // A failure of the first install is kept unless this one fails too.
+                        if (exitCode <= 0 || p.ExitCode != 0)
+                            exitCode = p.ExitCode;
                     }
                 }
                 return exitCode;
@@ -289,10 +294,13 @@ namespace MELVILIA.Config
 
                             if (key == null) return false;
 
-                            var Major3 = key.GetValue("Major").ToString();
-                            var Minor3 = key.GetValue("Minor").ToString();
+                            using (key)
+                            {
+                                var Major3 = key.GetValue("Major").ToString();
+                                var Minor3 = key.GetValue("Minor").ToString();
 
-                            return int.Parse(Major3) == VC2015_19MajorVer && int.Parse(Minor3) >= VC2015_19MinorVer;
+                                return int.Parse(Major3) == VC2015_19MajorVer && int.Parse(Minor3) >= VC2015_19MinorVer;
+                            }
                         default:
                             return false;
                     }

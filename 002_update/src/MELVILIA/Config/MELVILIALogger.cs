@@ -380,7 +380,8 @@ namespace MELVILIA.Config
       lock (_Messages)
       {
         _Messages.Add(str.ToString());
-        _LogEvent.Set();
+        // After Stop the event is gone and the message stays queued.
+        _LogEvent?.Set();
       }
     }
 
@@ -461,18 +462,20 @@ namespace MELVILIA.Config
 
     /// <summary>
     /// Wakes the worker, then spins until the worker has dequeued every message. It returns once
-    /// the queue is empty, which can be before the last line has been written to disk.
+    /// the queue is empty, which can be before the last line has been written to disk, at once
+    /// when no worker runs, and after five seconds when the worker cannot open the log file.
     /// </summary>
     public void Flush()
     {
       lock (_Messages)
-        _LogEvent.Set();
+        _LogEvent?.Set();
 
+      var deadline = DateTime.Now.AddSeconds(5);
       do
       {
         lock (_Messages)
         {
-          if (_Messages.Count == 0)
+          if (_Messages.Count == 0 || !_Worker.IsAlive || DateTime.Now > deadline)
             break;
         }
       }

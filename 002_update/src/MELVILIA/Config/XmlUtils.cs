@@ -249,7 +249,9 @@ namespace MELVILIA.Config
     /// <returns></returns>
     public static XmlDocument LoadXml(XmlDocument doc, string xml)
     {
-      doc.LoadXml(xml);
+      // Read through the restricted reader, as every Load overload is.
+      using (var txtReader = new StringReader(xml))
+        Load(doc, txtReader);
 
       return doc;
     }

@@ -37,7 +37,7 @@ namespace MELVILIA.Config
                     fileStream.Close();
                 }
             }
-            catch (IOException)
+            catch (IOException e) when (!(e is FileNotFoundException || e is DirectoryNotFoundException))
             {
                 return true;
             }
@@ -153,7 +153,10 @@ namespace MELVILIA.Config
             try
             {
                 bool isXmlHiddenSign = IsXmlHiddenSign(gblConfigFName);
-                XmlDocument xmlDoc = GetConfig(gblConfigFName) ?? new XmlDocument();
+                // A config that does not parse is left as it is, with all its other settings.
+                XmlDocument xmlDoc = GetConfig(gblConfigFName);
+                if (xmlDoc == null)
+                    return;
                 XmlElement xmlElement = xmlDoc.DocumentElement;
                 if (xmlElement == null || xmlElement.Name != "items")
                 {
@@ -200,7 +203,7 @@ namespace MELVILIA.Config
                 bool isXmlHiddenSign = IsXmlHiddenSign(gblConfigFName);
                 XmlDocument xmlDoc = GetConfig(gblConfigFName);
                 if (xmlDoc == null)
-                    xmlDoc = new XmlDocument();
+                    return;
                 XmlNode xmlNode = xmlDoc.SelectSingleNode("//items/" + tagName);
                 if (xmlNode == null)
                 {
@@ -383,7 +386,8 @@ namespace MELVILIA.Config
             var result = new Dictionary<string, string>();
             foreach (var s in connstrings)
             {
-                var kv = s.Split('=');
+                // Only the first '=' divides; a value such as a password may hold more.
+                var kv = s.Split(new[] { '=' }, 2);
                 if (kv.Length > 1)
                     result[kv[0].ToUpper().Trim()] = kv[1].Trim();
             }

@@ -50,6 +50,15 @@ namespace update.Tests
         }
 
         [Fact]
+        public void PackedBufferHoldsOnlyTheGivenSize()
+        {
+            byte[] packed = new byte[64], data = new byte[6];
+            uint len = ZvitInterface.UniCrypt.Zip16Alg.PackBuffer(packed, new byte[] { 1, 2, 3, 4, 5, 6 }, 4);
+
+            Assert.Equal(4u, ZvitInterface.UniCrypt.Zip16Alg.UnPackBuffer(data, data.Length, packed, (int)len));
+        }
+
+        [Fact]
         public void DamagedPackagesAreRefused()
         {
             string notPatch = Path.Combine(TestEnv.NewDir(), "a.upd");

@@ -15,7 +15,7 @@ namespace ZvitInterface.UniCrypt
         byte[] data= new byte[1024];
         // Raw deflate without a zlib header. UnPackBuffer inflates with the matching raw mode.
         Deflater dfl= new Deflater(Deflater.BEST_COMPRESSION, true);
-        dfl.SetInput(SrcBuf);
+        dfl.SetInput(SrcBuf, 0, SrcSize);
         dfl.Finish();
         while(!dfl.IsFinished)
         {
@@ -44,15 +44,15 @@ namespace ZvitInterface.UniCrypt
       // A zero header marks stored data, which is copied without the header.
       if( BitConverter.ToInt16(SrcBuf, 0) == 0 )
       {
-        Buffer.BlockCopy(SrcBuf, 2, DstBuf, 0, SrcBuf.Length - 2 );
-        return (uint)SrcBuf.Length - 2;
+        Buffer.BlockCopy(SrcBuf, 2, DstBuf, 0, SrcSize - 2 );
+        return (uint)SrcSize - 2;
       }
 
       using( MemoryStream msInput = new MemoryStream(DstBuf.Length) )
       {
         Inflater inf= new Inflater(true);
         byte[] data= new byte[1024];
-        inf.SetInput(SrcBuf, 2, SrcBuf.Length - 2);
+        inf.SetInput(SrcBuf, 2, SrcSize - 2);
         while(!inf.IsFinished)
         {
           int count= inf.Inflate(data);

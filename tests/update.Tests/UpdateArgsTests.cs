@@ -34,6 +34,8 @@ namespace update.Tests
             Assert.Equal(UpdateOperType.Install, UpdateArgs.FromOldArgs(new[] { "--install", "a.upd" }).Operation);
             Assert.Equal(UpdateOperType.PackAll, UpdateArgs.FromOldArgs(new[] { "packall" }).Operation);
             Assert.Null(UpdateArgs.FromOldArgs(new[] { "/XX", "a", "b" }));
+            // "?" names a package in the zvit folder's Update, and no folder is given.
+            Assert.Null(UpdateArgs.FromOldArgs(new[] { "/UC", "?" }));
         }
     }
 }

@@ -151,6 +151,9 @@ namespace update
                 args[2] = AppDomain.CurrentDomain.BaseDirectory;
             if (args.Length > 1 && args[1] == @"?")
             {
+                // Without args[2] there is no folder to search.
+                if (args.Length < 3)
+                    return null;
                 int count = 0;
                 // "?" in args[1] means the single *.upd file in the Update subfolder; with no file
                 // or with several, the result is null.
@@ -200,28 +203,34 @@ namespace update
 
             switch (operation)
             {
-                // UU, UA, UG and UR read args[2] directly and need at least three arguments.
+                // UU, UA, UG and UR read args[2] directly and need at least three arguments;
+                // UC, UL and UW need two. With fewer, the operation stays unknown.
                 case "UU":
+                    if (args.Length < 3) break;
                     updateArgs.Operation = UpdateOperType.UpgradeUpdate;
                     updateArgs.UnpackedDir = args[1].Trim();
                     updateArgs.ZvitDir = args[2].Trim();
                     break;
                 case "UA":
+                    if (args.Length < 3) break;
                     updateArgs.Operation = UpdateOperType.RevertUpdate;
                     updateArgs.BackupDir = args[1].Trim();
                     updateArgs.ZvitDir = args[2].Trim();
                     break;
                 case "UC":
+                    if (args.Length < 2) break;
                     updateArgs.UnpackFileList = args[1];
                     updateArgs.ZvitDir = args.Length > 2 ? args[2].Trim() : AppDomain.CurrentDomain.BaseDirectory;
                     updateArgs.Operation = UpdateOperType.Unpack;
                     break;
                 case "UG":
+                    if (args.Length < 3) break;
                     updateArgs.UnpackedDir = args[1].Trim();
                     updateArgs.ZvitDir = args[2].Trim();
                     updateArgs.Operation = UpdateOperType.Upgrade;
                     break;
                 case "UL":
+                    if (args.Length < 2) break;
                     updateArgs.ZvitDir = args[1].Trim();
                     updateArgs.PatchDir = updateArgs.ZvitDir;
 
@@ -233,7 +242,7 @@ namespace update
 
                         // Strips a trailing quote; Windows argument splitting turns "C:\dir\" into
                         // C:\dir".
-                        if (patchdir.Substring(patchdir.Length - 1).ToString() == @"""")
+                        if (patchdir.EndsWith(@""""))
                             patchdir = patchdir.Substring(0, patchdir.Length - 1);
 
                         if (Directory.Exists(patchdir))
@@ -244,10 +253,12 @@ namespace update
                     updateArgs.Operation = UpdateOperType.UnpackList;
                     break;
                 case "UW":
+                    if (args.Length < 2) break;
                     updateArgs.ZvitDir = args[1].Trim();
                     updateArgs.Operation = UpdateOperType.LoadWebList;
                     break;
                 case "UR":
+                    if (args.Length < 3) break;
                     updateArgs.BackupDir = args[1];
                     updateArgs.ZvitDir = args[2];
                     updateArgs.Operation = UpdateOperType.Revert;
@@ -269,16 +280,13 @@ namespace update
         {
             string str = operation;
             string replace = str.Replace("/", "");
-            int startIndex = str.IndexOf(":");
+            int startIndex = replace.IndexOf(":");
             userId = -1;
             parentPid = -1;
             if (startIndex != -1)
             {
-                // The colon index comes from the text that still has its slashes, but it is
-                // applied to the text without them. The pid is therefore read correctly only when
-                // one "/" comes before the colon.
-                if (int.TryParse(replace.Substring(startIndex), out parentPid))
-                    replace = replace.Substring(0, startIndex - 1);
+                if (int.TryParse(replace.Substring(startIndex + 1), out parentPid))
+                    replace = replace.Substring(0, startIndex);
                 else
                     parentPid = -1;
             }

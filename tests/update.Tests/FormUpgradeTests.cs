@@ -103,6 +103,18 @@ namespace update.Tests
         }
 
         [Fact]
+        public void FinalInAutoModeClosesByItself()
+        {
+            TestEnv.Args("-o", "Final", "-d", Unpacked(), "-z", TestEnv.Host, "-i");
+
+            using (Form form = UpdateOperations.GetFinalForm())
+            {
+                Application.Run(form);
+                Assert.False(form.Visible);
+            }
+        }
+
+        [Fact]
         public void NormalizePathEquatesFolderWithAndWithoutSeparator()
         {
             string dir = TestEnv.NewDir();

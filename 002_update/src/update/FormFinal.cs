@@ -25,17 +25,12 @@ namespace update
         private bool runEzvit = false;
        
         /// <summary>
-        /// With autoInstall this call runs before the form is shown. At that point the checkbox's
-        /// Visible reports false, so the handler takes only its Close branch.
+        /// With autoInstall the form closes itself in Load, once its window exists.
         /// </summary>
         public FormFinal(string dstDir, int ver, int rel, int bld, string comment, bool autoInstall, bool runEzvit) : this(dstDir, ver, rel, bld, comment)
         {
             this.autoIns = autoInstall;
             this.runEzvit = runEzvit;
-            if (autoInstall)
-            {
-                btnNext_Click(null, null);
-            }
         }
 
         public FormFinal(string dstDir, int ver, int rel, int bld, string comment)

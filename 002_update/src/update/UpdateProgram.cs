@@ -93,6 +93,15 @@ namespace update
                     return null;
                 }
             }
+            try
+            {
+                // Waits until a running instance ends.
+                m.WaitOne();
+            }
+            catch (AbandonedMutexException)
+            {
+                // An instance that ended without releasing it hands it on to this one.
+            }
             return m;
         }
         //---------------------------------------------------------------------------
@@ -100,8 +109,7 @@ namespace update
         {
             try
             {
-                // ReleaseMutex throws when this thread does not own the mutex, which is always the
-                // case here, so the catch swallows that.
+                // The main thread took the mutex in OpenRunOnce.
                 if (m != null)
                     m.ReleaseMutex();
             }
@@ -233,10 +241,8 @@ namespace update
                     form = UpdateOperations.GetFinalForm();
 
                     // Temp copies are deleted after the final form is built. With AutoInstall the
-                    // form is dropped, so the final stage runs with no UI.
+                    // form closes as soon as it loads, and starts the program when asked to.
                     UpdGlobals.DeleteUpdateTmp(UpdGlobals.ZvitDir);
-                    if (UpdGlobals.AutoInstall)
-                        form = null;
                     break;
             }
             if (form == null)
@@ -504,6 +510,7 @@ namespace update
         //---------------------------------------------------------------------------
         private static bool IsPresentingKeyInRegistry(RegistryKey rKey)
         {
+            using (rKey)
             if (rKey != null)
             {
                 string[] names = rKey.GetSubKeyNames();

@@ -3,7 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Threading;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Xunit;
 
 namespace update.Tests
@@ -42,6 +44,12 @@ namespace update.Tests
                 TestEnv.WaitFor(() => next.Enabled);
                 Assert.Contains("notes 11.01.002", ((RichTextBox)form.Controls.Find("tBoxComment", true)[0]).Text);
 
+                // The second package is missing at first: its download fails, and Retry fetches it.
+                string third = Path.Combine(server, "11.01.003.upd");
+                File.Move(third, third + ".away");
+                next.PerformClick();
+                Assert.Equal("Повторити", next.Text);
+                File.Move(third + ".away", third);
                 next.PerformClick();
                 next.PerformClick();
                 list = form.UnpackFileList;
@@ -78,6 +86,63 @@ namespace update.Tests
 
             UserProxyConfigStore.SetConfig(user, 0, "", "", "", "", true);
             Assert.Null(ZvitWebProxy.ResolveProxy(user));
+
+            // A net install whose host library cannot be read keeps the default settings.
+            string net = TestEnv.NewInstall("");
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"software\RenroDor\BUSINESSDOCNET"))
+            {
+                key.SetValue("PATH", net);
+                key.SetValue("SERVICENAME", "ZSvc");
+            }
+            try
+            {
+                TestEnv.Args("-o", "LoadWebList", "-z", net);
+                UserProxyConfigStore.GetConfig(user, out use, out url, out name, out pswd, out domain, out split);
+                Assert.Equal(new object[] { 1, "", "", "", "", true }, new object[] { use, url, name, pswd, domain, split });
+            }
+            finally
+            {
+                TestEnv.Unregister(net);
+            }
+        }
+
+        [Fact]
+        public void ProxyDialogStaysOpenUntilTheSettingsPassTheCheck()
+        {
+            // The check address is on this machine, and nothing answers there.
+            TestEnv.Args("-o", "LoadWebList", "-z", TestEnv.Host);
+            bool saved;
+            using (var dialogs = new DialogWatcher())
+            {
+                var user = new Thread(() =>
+                {
+                    Form form = null;
+                    while (form == null)
+                    {
+                        Thread.Sleep(200);
+                        try { form = Application.OpenForms.OfType<FormProxyConfig>().FirstOrDefault(f => f.Visible); }
+                        catch { }
+                    }
+                    form.BeginInvoke((MethodInvoker)(() => ((Button)form.Controls.Find("btOK", true)[0]).PerformClick()));
+                    while (dialogs.Answered == 0)
+                        Thread.Sleep(200);
+                    form.BeginInvoke((MethodInvoker)(() => ((Button)form.Controls.Find("btCancel", true)[0]).PerformClick()));
+                }) { IsBackground = true };
+                user.Start();
+                saved = FormProxyConfig.ShowFormProxyConfig(22);
+                Assert.Single(dialogs.Messages);
+            }
+            Assert.False(saved);
+        }
+
+        [Fact]
+        public void NotesAddedAtTheEndFollowTheText()
+        {
+            using (var box = new RichTextBox { Text = "Release" })
+            {
+                new RtfConvert(box).AddText(" notes", RtfConvert.position.end);
+                Assert.StartsWith("Release notes", box.Text);
+            }
         }
     }
 }

@@ -159,6 +159,12 @@ namespace update
             // Сохранить настройки прокси
             if ( DialogResult == DialogResult.OK && ZvitWebProxy.CheckUserProxy(ProxyVar, txtBoxProxyUrl.Text, txtBoxProxyUserName.Text, txtBoxProxyPswd.Text,tbDomain.Text))
                     UserProxyConfigStore.SetConfig( _UserId, ProxyVar, txtBoxProxyUrl.Text, txtBoxProxyUserName.Text, txtBoxProxyPswd.Text,tbDomain.Text, cbSplitLogin.Checked);
+            else if ( DialogResult == DialogResult.OK )
+            {
+                // Nothing was saved: the dialog stays open for the settings to be corrected.
+                MessageBox.Show("Не вдалося з'єднатися із зазначеними налаштуваннями проксі", "Увага", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                e.Cancel = true;
+            }
         }
 
         // Событие выбора переключателя

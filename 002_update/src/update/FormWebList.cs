@@ -405,6 +405,8 @@ namespace update {
                     _DownloadedUpdFileNameList = String.Join("|", files.ToArray());
 
                     this.cdTimer = new System.Timers.Timer(1000);
+                    // Ticks run on the form's thread, which changes the button and closes the form.
+                    this.cdTimer.SynchronizingObject = this;
                     this.cdTimer.Elapsed += new ElapsedEventHandler(cdTimer_Tick);
                     this.btNext.Text = string.Format("Далі ({0})", countDown);
                     this.cdTimer.Start();
@@ -424,7 +426,7 @@ namespace update {
                 if (hasError == false) {
                     btNext.Click -= btNext_Click;
                     btNext.Click += btNext_Finish_Click;
-                } else if (canceled) {
+                } else {
                     btNext.Click += bt_Next_Click_Continue;
                 }
                 _DownloadPatchesInProgress = false;
@@ -529,7 +531,7 @@ namespace update {
 
                     Logger.LogException(ex);
                     ServiceControl.StartBoundApplications();
-                    this.Close();
+                    this.Invoke(new MethodInvoker(Close));
                     Process.GetCurrentProcess().Kill();
                     return;
                 } finally {

@@ -93,11 +93,11 @@ namespace update
                 }
                 if (ps == position.end)
                 {
-                    // For end, the newline is added to the source. On an empty target the
-                    // selection is left where it is.
+                    // For end, the newline is added to the source and the caret goes after the
+                    // existing text. On an empty target the selection is left where it is.
                     source.AppendText("\n");
                     if (richTextBox.TextLength > 0)
-                        richTextBox.SelectionStart = richTextBox.TextLength - 1;
+                        richTextBox.SelectionStart = richTextBox.TextLength;
                 }
             }
             catch { }

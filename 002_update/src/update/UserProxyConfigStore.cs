@@ -36,12 +36,15 @@ namespace update
             // Get returns true on failure, not on success, so b means the new interface could not
             // be read.
             bool b = zip.Get(userID);
-            useProxyVar = zip.UseProxyVar;
-            proxyUrl = zip.Url;
-            userName = zip.Login;
-            userPswd = zip.Pass;
-            domain = zip.Domain;
-            isSplitLogin = zip.SplitLoginDomainPair;
+            if (!b)
+            {
+                useProxyVar = zip.UseProxyVar;
+                proxyUrl = zip.Url;
+                userName = zip.Login;
+                userPswd = zip.Pass;
+                domain = zip.Domain;
+                isSplitLogin = zip.SplitLoginDomainPair;
+            }
             // Получение настроек прокси ч/з интерфейс старого  EZvit процесса
             if (b && !useWorkspaceVersion)
             {
@@ -114,7 +117,7 @@ namespace update
             /// </summary>
             /// <param name="userID"> - идентификатор выбранного пользователя</param>
             /// <returns>
-            /// true - если при чтении возникла ошибка, иначе false
+            /// true - если при чтении возникла ошибка или настроек нет, иначе false
             /// </returns>
             public bool Get(long userID)
             {
@@ -131,6 +134,8 @@ namespace update
                         Domain = GetStrVal(iProxy, "Domain");
                         SplitLoginDomainPair = GetBoolVal(iProxy, "SplitLoginDomainPair");
                     }
+                    else
+                        result = true;
                 }
                 catch
                 {

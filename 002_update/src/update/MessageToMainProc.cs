@@ -89,6 +89,8 @@ namespace update
 
                 // SendMessage blocks until the main window has handled WM_COPYDATA.
                 WinApi.SendMessage(hndWindow, WinApi.WM_COPYDATA, IntPtr.Zero, copyDataStructPtr);
+                Marshal.FreeHGlobal(copyDataStructPtr);
+                Marshal.FreeHGlobal(lParap.lpData);
                 isOk = true;
             }
             return isOk;

@@ -44,6 +44,8 @@ namespace update
                         }
                         finally
                         {
+                            // Frees the control's cached format information for the printer.
+                            WinApi.SendMessage(Handle, WinApi.EM_FORMATRANGE, IntPtr.Zero, IntPtr.Zero);
                             pd.PrintPage -= new PrintPageEventHandler(this.doc_PrintPage);
                             pd.BeginPrint -= new PrintEventHandler(this.doc_BeginPrint);
                         }
@@ -145,13 +147,13 @@ namespace update
 
         protected override void WndProc(ref Message m)
         {
+            base.WndProc(ref m);
             // If it's a scrolling message, check after it's processed.
             if (m.Msg == WM_VSCROLL || m.Msg == WM_MOUSEWHEEL)
             {
                 if (IsAtMaxScroll())
                     OnScrolledToBottom(EventArgs.Empty);
             }
-            base.WndProc(ref m);
         }
 
 

@@ -24,7 +24,8 @@ namespace update
             if (Advapi32.RegOpenKeyEx(GetRegistryKeyHandle(parentKey), subKeyName, 0, samDesired, out hkResult) != 0)
                 return null;
 
-            return PointerToRegistryKey((IntPtr)hkResult, writable, false);
+            // The opened handle belongs to the returned key, which closes it on dispose.
+            return PointerToRegistryKey((IntPtr)hkResult, writable, true);
         }
 
         public static IntPtr GetRegistryKeyHandle(RegistryKey registryKey)

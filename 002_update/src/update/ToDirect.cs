@@ -425,9 +425,8 @@ namespace update
             var ConnectionStringFormated = new Dictionary<string, string>();
             foreach (string str in ConnectParams)
             {
-                // Segments without '=' are skipped. The value is only the text between the first
-                // and second '='.
-                string[] kvp = str.Split(new char[] { '=' });
+                // Segments without '=' are skipped. The value is all the text after the first '='.
+                string[] kvp = str.Split(new char[] { '=' }, 2);
 
                 if (kvp.Length > 1)
                 {

@@ -37,7 +37,7 @@ namespace update
                 this.pictureBoxs[i].Paint += (ob, e) =>
                 {
                     // Drawn on every paint, on top of any green dot set by SetCurrentStage.
-                    e.Graphics.DrawEllipse(new Pen(Brushes.DimGray), 4, 4, 10, 10);
+                    e.Graphics.DrawEllipse(Pens.DimGray, 4, 4, 10, 10);
                 };
 
                 this.Controls.Add(this.pictureBoxs[i]);

@@ -56,11 +56,10 @@ namespace update
                     {
                         continue;
                     }
-                    // && binds tighter than ||, so EZVITINFO.EXE is matched by name alone, in any
-                    // directory, when the install is not 1C. Only the other names are also
-                    // required to run from zvitDir.
-                    if (!is1C && processName == "EZVITINFO.EXE" ||
-                        (processName == "UNICRYPTC.EXE" ||
+                    // EZVITINFO.EXE counts only when the install is not 1C; every name must run
+                    // from zvitDir.
+                    if ((!is1C && processName == "EZVITINFO.EXE" ||
+                        processName == "UNICRYPTC.EXE" ||
                         processName == "UNICRYPTH.EXE" ||
                         processName == "BACKUPMANAGER.EXE" ||
                         processName == "ZVITOLEDBSRV.EXE" ||

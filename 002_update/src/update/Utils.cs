@@ -575,7 +575,9 @@ namespace update
                     {
                         if (srvKeyName.ToUpper().StartsWith("BUSINESSDOC"))
                         {
-                            var srvKey = key.OpenSubKey(srvKeyName, false);
+                            // Each install's key gives its own SERVICENAME, or none.
+                            serviceName = string.Empty;
+                            using (var srvKey = key.OpenSubKey(srvKeyName, false))
                             if (srvKey != null)
                             {
                                 var names = srvKey.GetValueNames();
@@ -598,9 +600,6 @@ namespace update
                                     else
                                         if (name.ToUpper().Trim() == "SERVICENAME")
                                     {
-                                        // serviceName is not reset between subkeys, so a
-                                        // SERVICENAME from an earlier non-matching subkey can
-                                        // carry over when the matching subkey has none.
                                         serviceName = srvKey.GetValue(name).ToString();
                                     }
                                 }
@@ -616,6 +615,7 @@ namespace update
                     break;
             }
 
+            lst.ForEach(key => key?.Close());
             if (!findRootPath)
                 return false;
 
@@ -657,7 +657,8 @@ namespace update
                 {
                     // Inserted after the comment at the beginning, so this bold green line break
                     // ends up above that patch's comment as a separator.
-                    cmt.AddText("\r\n ", RtfConvert.position.begin, new Font("", 10, FontStyle.Bold), Color.Green);
+                    using (Font font = new Font("", 10, FontStyle.Bold))
+                        cmt.AddText("\r\n ", RtfConvert.position.begin, font, Color.Green);
                 }
             }
 
@@ -854,8 +855,8 @@ namespace update
                         {
                             res = new byte[zip[i].Size];
                             // A single Read on a decompressing stream may return fewer bytes than
-                            // requested, which would leave the end of res as zeros.
-                            buf.Read(res, 0, res.Length);
+                            // requested, so it is read until res is full.
+                            ICSharpCode.SharpZipLib.Core.StreamUtils.ReadFully(buf, res);
                         }
                     }
                 }

@@ -57,6 +57,8 @@ namespace update
       thr.Start( waitParam );
 
       f.ShowDialog();
+      f._RefreshStateTimer.Dispose();
+      f.Dispose();
     }
 
    /// <summary>

@@ -56,7 +56,7 @@ namespace MELVILIA.Common
 
                 try
                 {
-                    using (var s = new UnmanagedMemoryStream((byte*)mapped.ToPointer(), (long)data.Length, (long)data.Length, FileAccess.Write))
+                    using (var s = new UnmanagedMemoryStream((byte*)mapped.ToPointer(), data.Length, data.Length, FileAccess.Write))
                     {
                         s.Write(data, 0, data.Length);
                     }
@@ -83,7 +83,7 @@ namespace MELVILIA.Common
 
                 try
                 {
-                    using (var s = new UnmanagedMemoryStream((byte*)mapped.ToPointer(), (long)size, (long)size, FileAccess.Read))
+                    using (var s = new UnmanagedMemoryStream((byte*)mapped.ToPointer(), size, size, FileAccess.Read))
                     {
                         data = new byte[size];
                         s.Read(data, 0, size);
@@ -109,7 +109,7 @@ namespace MELVILIA.Common
                     throw new Exception(String.Format("0x{0:X}", Marshal.GetLastWin32Error()));
                 }
 
-                this._LockedStream = new UnmanagedMemoryStream((byte*)this._LockedMem.ToPointer(), (long)(int)this._MaxSize, (long)this._MaxSize, FileAccess.ReadWrite);
+                this._LockedStream = new UnmanagedMemoryStream((byte*)this._LockedMem.ToPointer(), (int)this._MaxSize, this._MaxSize, FileAccess.ReadWrite);
 
                 return this._LockedStream;
             }

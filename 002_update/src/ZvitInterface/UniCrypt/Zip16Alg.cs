@@ -10,7 +10,7 @@ namespace ZvitInterface.UniCrypt
   {
     public static uint PackBuffer( byte[] DstBuf, byte[] SrcBuf, int SrcSize )
     {
-      using( MemoryStream msInput = new MemoryStream() )
+      using( MemoryStream msOutput = new MemoryStream() )
       {
         byte[] data= new byte[1024];
         // Raw deflate without a zlib header. UnPackBuffer inflates with the matching raw mode.
@@ -23,17 +23,17 @@ namespace ZvitInterface.UniCrypt
           // Stops if the deflater produces nothing, so the loop can't spin.
           if( count <= 0 )
             break;
-          msInput.Write(data, 0, count);
+          msOutput.Write(data, 0, count);
         }
 
-        int compressedSize = (int)msInput.Length;
+        int compressedSize = (int)msOutput.Length;
         // Two header bytes read as Int16 8, which is nonzero, so UnPackBuffer inflates rather than
         // copying.
-        DstBuf[0] = (byte)0x08;
-        DstBuf[1] = (byte)0x00;
+        DstBuf[0] = 0x08;
+        DstBuf[1] = 0x00;
 
         // DstBuf must hold the compressed size plus 2 bytes.
-        Buffer.BlockCopy(msInput.ToArray(), 0, DstBuf, 2, compressedSize);
+        Buffer.BlockCopy(msOutput.ToArray(), 0, DstBuf, 2, compressedSize);
         
         return (uint)(compressedSize + 2);
       }
@@ -48,7 +48,7 @@ namespace ZvitInterface.UniCrypt
         return (uint)SrcSize - 2;
       }
 
-      using( MemoryStream msInput = new MemoryStream(DstBuf.Length) )
+      using( MemoryStream msOutput = new MemoryStream(DstBuf.Length) )
       {
         Inflater inf= new Inflater(true);
         byte[] data= new byte[1024];
@@ -58,12 +58,12 @@ namespace ZvitInterface.UniCrypt
           int count= inf.Inflate(data);
           if( count <= 0 )
             break;
-          msInput.Write(data, 0, count);
+          msOutput.Write(data, 0, count);
         }
         // This is the unpacked length. DstBuf must be at least that large.
-        int compressedSize= (int)msInput.Length;
-        Buffer.BlockCopy(msInput.ToArray(), 0, DstBuf, 0, compressedSize);
-        return (uint)compressedSize;
+        int unpackedSize= (int)msOutput.Length;
+        Buffer.BlockCopy(msOutput.ToArray(), 0, DstBuf, 0, unpackedSize);
+        return (uint)unpackedSize;
       }
     }
   }

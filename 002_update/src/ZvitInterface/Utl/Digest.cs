@@ -58,10 +58,10 @@ namespace ZvitInterface.Utl
     public static uint ReverseByte(uint uiNumber)
     {
       // Reverses the byte order, for example 0x11223344 becomes 0x44332211.
-      return (((uiNumber & (uint)0x000000FF) << 24) |
-       ((uiNumber >> 24) & (uint)0x000000FF) |
-       ((uiNumber & (uint)0x00FF0000) >> 8) |
-       ((uiNumber & (uint)0x0000FF00) << 8));
+      return (((uiNumber & 0x000000FF) << 24) |
+       ((uiNumber >> 24) & 0x000000FF) |
+       ((uiNumber & 0x00FF0000) >> 8) |
+       ((uiNumber & 0x0000FF00) << 8));
     }
   }
 

@@ -242,7 +242,7 @@ namespace scontrol
 
         #region Формується з гуя.
 
-        private void Done(object sneder, EventArgs args)
+        private void Done(object sender, EventArgs args)
         {
             _AllowClose = true;
             

@@ -40,8 +40,6 @@ namespace scontrol
                         pAccountName,       // Change service account name.
                         pPassword,          // Change password.
                         null);              // No change in display name.
-
-                        int lastError = Marshal.GetLastWin32Error();
                     }
                 }
 

@@ -93,18 +93,18 @@ namespace update
                 Type genClass = Assembly.Load(Assembly.LoadFile(Path.Combine(zvitDir, "ZVITPUBLISHEDOBJECTS.DLL")).GetName()).GetType("ZvitPublishedObjects.Server.UpdaterUtils");
                 if (genClass != null)
                 {
-                    object obj;
+                    object updaterUtils;
                     // The Boolean constructor is used with true when present. Otherwise the
                     // parameterless constructor is used.
                     if (genClass.GetConstructor(new Type[] { typeof(Boolean) }) != null)
                     {
-                        obj = Activator.CreateInstance(genClass, new object[] { true });
+                        updaterUtils = Activator.CreateInstance(genClass, new object[] { true });
                     }
                     else
                     {
-                        obj = Activator.CreateInstance(genClass);
+                        updaterUtils = Activator.CreateInstance(genClass);
                     }
-                    genClass.GetMethod("CheckDBConnection").Invoke(obj, new object[] { });
+                    genClass.GetMethod("CheckDBConnection").Invoke(updaterUtils, new object[] { });
                     return true;
                 }
             }
@@ -366,15 +366,15 @@ namespace update
             {
                 return;
             }
-            // The package declares a version window: start (m) and end (M). Installation proceeds
+            // The package declares a version window: start and end. Installation proceeds
             // only when start <= installed < end.
-            int mN1 = 0, mN2 = 0, mN3 = 0;
-            int MN1 = 0, MN2 = 0, MN3 = 0;
-            // The end version is read only if the start version was read, so MN values stay 0 when
-            // mFl is false.
-            bool mFl = Utils.GetStartVersion(UpdGlobals.UnpackedDir, out mN1, out mN2, out mN3);
-            bool MFl = mFl && Utils.GetEndVersion(UpdGlobals.UnpackedDir, out MN1, out MN2, out MN3);
-            if (mFl && MFl)
+            int startVer = 0, startRel = 0, startBld = 0;
+            int endVer = 0, endRel = 0, endBld = 0;
+            // The end version is read only if the start version was read, so endVer, endRel and
+            // endBld stay 0 when hasStart is false.
+            bool hasStart = Utils.GetStartVersion(UpdGlobals.UnpackedDir, out startVer, out startRel, out startBld);
+            bool hasEnd = hasStart && Utils.GetEndVersion(UpdGlobals.UnpackedDir, out endVer, out endRel, out endBld);
+            if (hasStart && hasEnd)
             {
                 string zvitDir;
                 if (userSelect)
@@ -388,7 +388,7 @@ namespace update
                             return;
                         }
                     }
-                    using (FormSelZvit sel = new FormSelZvit(mN1, mN2, mN3, MN1, MN2, MN3))
+                    using (FormSelZvit sel = new FormSelZvit(startVer, startRel, startBld, endVer, endRel, endBld))
                     {
                         if (sel.ShowDialog() != DialogResult.OK)
                         {
@@ -422,17 +422,17 @@ namespace update
                     Directory.Delete(UpdGlobals.UnpackedDir, true);
                     return;
                 }
-                int n1, n2, n3;
-                if (!Utils.GetDirVersion(zvitDir, out n1, out n2, out n3))
+                int ver, rel, bld;
+                if (!Utils.GetDirVersion(zvitDir, out ver, out rel, out bld))
                     return;
-                Version zvitVersion = new Version(n1, n2, n3);
-                Version mVersion = new Version(mN1, mN2, mN3);
-                Version MVersion = new Version(MN1, MN2, MN3);
+                Version zvitVersion = new Version(ver, rel, bld);
+                Version startVersion = new Version(startVer, startRel, startBld);
+                Version endVersion = new Version(endVer, endRel, endBld);
                 bool is1C = Utils.Is1C(zvitDir);
                 // For example, a window of 11.1.0 to 11.2.0 accepts installed 11.1.5. Installed
                 // 11.0.9 falls below the start and gets this error, or a Planner.log entry in auto
                 // mode.
-                if (mVersion > zvitVersion)
+                if (startVersion > zvitVersion)
                 {
                     if (UpdGlobals.AutoInstall)
                     {
@@ -443,7 +443,7 @@ namespace update
                     }
                     else
                     {
-                        MessageBox.Show(String.Format(Properties.Resources.ErrorVersion1, Utils.VersionToString(n1, n2, n3), Utils.VersionToString(mN1, mN2, mN3)),
+                        MessageBox.Show(String.Format(Properties.Resources.ErrorVersion1, Utils.VersionToString(ver, rel, bld), Utils.VersionToString(startVer, startRel, startBld)),
                                       "Помилка", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
                     try
@@ -456,7 +456,7 @@ namespace update
                 }
                 // An install already at or past the end version has nothing to do. The package is
                 // dropped without any message.
-                if (zvitVersion >= MVersion)
+                if (zvitVersion >= endVersion)
                 {
                     try
                     {
@@ -470,7 +470,7 @@ namespace update
                 // later on a major version of 1 (1C), require .NET 4.8 and the VC++ 2015-2019
                 // runtime. Without them the package is removed and the user is told, unless in
                 // auto mode.
-                if ((!is1C && (MN1 == 11 && MN2 >= 2)) || (is1C && (MN1 == 1 && MN2 >= 2)))
+                if ((!is1C && (endVer == 11 && endRel >= 2)) || (is1C && (endVer == 1 && endRel >= 2)))
                 {
                     if (!(MELVILIA.Config.InstallHelper.CheckIsNet4Installed() && MELVILIA.Config.InstallHelper.CheckIsVC2015_19Installed()))
                     {
@@ -557,11 +557,12 @@ namespace update
         /// </summary>
         public static void DoOpUpgrade()
         {
-            int MN1 = 0, MN2 = 0, MN3 = 0;
+            int endVer = 0, endRel = 0, endBld = 0;
             try
             {
-                // A failure to read the end version is ignored and leaves MN1-MN3 at 0.
-                Utils.GetEndVersion(UpdGlobals.UnpackedDir, out MN1, out MN2, out MN3);
+                // A failure to read the end version is ignored and leaves endVer, endRel and
+                // endBld at 0.
+                Utils.GetEndVersion(UpdGlobals.UnpackedDir, out endVer, out endRel, out endBld);
             }
             catch { }
             try
@@ -584,17 +585,18 @@ namespace update
             if (UpdGlobals.NeedToRevert && !String.IsNullOrEmpty(UpdGlobals.BackupDir))
             {
                 string updateTmpPathEXE = Path.Combine(UpdGlobals.ZvitDir, "update_tmp.exe");
-                bool spec = File.Exists(updateTmpPathEXE);
-                if (spec)
+                bool updateTmpExists = File.Exists(updateTmpPathEXE);
+                if (updateTmpExists)
                     Utils.StartProcessWithDirCheck(updateTmpPathEXE,
                                             "/" + UpdateOperations.AddWaitForExitSuffixes("UA") + " \"" + UpdGlobals.BackupDir + "\" \"" + UpdGlobals.ZvitDir + "\" \"" +
                                             (UpdGlobals.AutoInstall ? "AUTO" : "") + "\" \"" + UpdGlobals.RunEzvit.ToString() + "\" \"" + UpdGlobals.MessText + "\" \"false\"",
                                             UpdGlobals.ZvitDir);
                 else
                 {
-                    // In this branch spec is false, so the operation passed is always Revert.
+                    // In this branch updateTmpExists is false, so the operation passed is always
+                    // Revert.
                     Utils.StartProcessWithDirCheck(Path.Combine(UpdGlobals.ZvitDir, "update.exe"),
-                    " -o " + (spec ? UpdateOperType.Revert1.ToString() : UpdateOperType.Revert.ToString()) + " -b \"" + UpdGlobals.BackupDir + "\"" + UpdateOperations.AddWaitForExitSuffixes() + AddCmdParams(UpdGlobals.ZvitDir),
+                    " -o " + (updateTmpExists ? UpdateOperType.Revert1.ToString() : UpdateOperType.Revert.ToString()) + " -b \"" + UpdGlobals.BackupDir + "\"" + UpdateOperations.AddWaitForExitSuffixes() + AddCmdParams(UpdGlobals.ZvitDir),
                     UpdGlobals.ZvitDir);
                 }
                 return;
@@ -660,12 +662,10 @@ namespace update
         {
             if (!Directory.Exists(UpdGlobals.ZvitDir))
                 return null;
-            int n1, n2, n3;
-            // The out order is n1, n3, n2, and the Version below is built in the same order, so
-            // zvitVersion gets the values in the order they were returned.
-            if (Utils.GetDirVersion(UpdGlobals.ZvitDir, out n1, out n3, out n2))
+            int ver, rel, bld;
+            if (Utils.GetDirVersion(UpdGlobals.ZvitDir, out ver, out rel, out bld))
             {
-                Version zvitVersion = new Version(n1, n3, n2);
+                Version zvitVersion = new Version(ver, rel, bld);
                 List<Process> processesEzvit = Utils.GetProcListByNameAndExecuteDir(@"ezvit", UpdGlobals.ZvitDir);
                 if (processesEzvit.Count > 0)
                 {
@@ -684,12 +684,12 @@ namespace update
                         WaitForm.ShowWaitForm(text, p);
                     }
                 }
-                bool bFail = false;
-                if (!ServiceControl.ShutDownBoundApplications(out bFail))
+                bool stopped = false;
+                if (!ServiceControl.ShutDownBoundApplications(out stopped))
                 {
                     return null;
                 }
-                if (!bFail)
+                if (!stopped)
                 {
                     return null;
                 }
@@ -756,8 +756,8 @@ namespace update
             }
             if (Utils.IsNetVersion(UpdGlobals.ZvitDir))
             {
-                bool process = false;
-                if (!ServiceControl.ShutDownBoundApplications(out process))
+                bool stopped = false;
+                if (!ServiceControl.ShutDownBoundApplications(out stopped))
                 {
                     return null;
                 }
@@ -777,19 +777,19 @@ namespace update
             }
             if (!Directory.Exists(UpdGlobals.ZvitDir))
                 return null;
-            int n1, n2, n3;
-            if (Utils.GetDirVersion(UpdGlobals.ZvitDir, out n1, out n3, out n2))
+            int ver, rel, bld;
+            if (Utils.GetDirVersion(UpdGlobals.ZvitDir, out ver, out rel, out bld))
             {
-                Version zvitVersion = new Version(n1, n3, n2);
+                Version zvitVersion = new Version(ver, rel, bld);
                 if (Utils.IsNetVersion(UpdGlobals.ZvitDir))
                 {
-                    bool process = false;
-                    if (!ServiceControl.ShutDownBoundApplications(out process))
+                    bool stopped = false;
+                    if (!ServiceControl.ShutDownBoundApplications(out stopped))
                     {
                         return null;
                     }
                     // A form is shown only when the shutdown reports through its out flag.
-                    if (!process)
+                    if (!stopped)
                     {
                         return null;
                     }
@@ -814,14 +814,14 @@ namespace update
         /// </summary>
         public static Form GetFinalForm()
         {
-            int n1, n2, n3;
+            int ver, rel, bld;
             string comment = string.Empty;
-            Utils.GetEndVersion(UpdGlobals.UnpackedDir, out n1, out n3, out n2);
+            Utils.GetEndVersion(UpdGlobals.UnpackedDir, out ver, out rel, out bld);
             Utils.GetComment(UpdGlobals.UnpackedDir, out comment);
             KillUnicrypt(UpdGlobals.ZvitDir);
             MELVILIA.Config.Logger.Write(LogLevel.INFO, "Видалення каталогу розпакованого оновлення: " + UpdGlobals.UnpackedDir);
             Directory.Delete(UpdGlobals.UnpackedDir, true);
-            return new FormFinal(UpdGlobals.ZvitDir, n1, n3, n2, comment, UpdGlobals.AutoInstall, UpdGlobals.RunEzvit);
+            return new FormFinal(UpdGlobals.ZvitDir, ver, rel, bld, comment, UpdGlobals.AutoInstall, UpdGlobals.RunEzvit);
         }
         /// <summary>
         /// Reads modify.txt from pathRoot and runs its Run, Delete and Replace steps in file order.
@@ -858,12 +858,12 @@ namespace update
                     while (sr.Peek() >= 0)
                     {
                         //('Delete'/'Run')::'<ve_rsource>'::'<time-out_max_sec.)'
-                        var mt = sr.ReadLine();
-                        var strs = mt.Split(new string[] { "::" }, StringSplitOptions.None);
+                        var line = sr.ReadLine();
+                        var strs = line.Split(new string[] { "::" }, StringSplitOptions.None);
                         if (strs.Length <= 1)
                             continue;
                         FormUpgrade.ModifyCommand com = FormUpgrade.ModifyCommand.None;
-                        bool _do = true;
+                        bool isKnownCommand = true;
                         switch (strs[0].ToUpper())
                         {
                             case "RUN":
@@ -876,10 +876,10 @@ namespace update
                                 com = FormUpgrade.ModifyCommand.Replace;
                                 break;
                             default:
-                                _do = false;
+                                isKnownCommand = false;
                                 break;
                         }
-                        if (!_do)
+                        if (!isKnownCommand)
                             continue;
 
                         // REPLACE carries its own source and target and checks both itself below.
@@ -892,7 +892,7 @@ namespace update
                         Logger.Write(LogLevel.INFO, string.Format(". DirectoryOrFile : {0}, com : {1}", DirectoryOrFile, com));
                         if (com != FormUpgrade.ModifyCommand.Replace && !IsPathUnderRoot(pathRoot, DirectoryOrFile))
                         {
-                            Logger.Write(LogLevel.INFO, "Шлях поза каталогом програми, рядок пропущено: " + mt);
+                            Logger.Write(LogLevel.INFO, "Шлях поза каталогом програми, рядок пропущено: " + line);
                             continue;
                         }
                         // nameFile only feeds log lines. The file that is run or deleted is always
@@ -957,7 +957,7 @@ namespace update
 
                                     if (strs.Length < 3)
                                     {
-                                        Logger.Write(LogLevel.INFO, "REPLACE: недостатньо аргументів у рядку: " + mt);
+                                        Logger.Write(LogLevel.INFO, "REPLACE: недостатньо аргументів у рядку: " + line);
                                         break;
                                     }
 
@@ -966,7 +966,7 @@ namespace update
 
                                     if (!IsPathUnderRoot(pathRoot, sourcePath) || !IsPathUnderRoot(pathRoot, targetPath))
                                     {
-                                        Logger.Write(LogLevel.INFO, "REPLACE: шлях поза каталогом програми, рядок пропущено: " + mt);
+                                        Logger.Write(LogLevel.INFO, "REPLACE: шлях поза каталогом програми, рядок пропущено: " + line);
                                         break;
                                     }
 

@@ -195,8 +195,8 @@ namespace update
         {
             try
             {
-                using (StreamWriter w1 = new StreamWriter(filePath, true))
-                    w1.WriteLine(sNote);
+                using (StreamWriter writer = new StreamWriter(filePath, true))
+                    writer.WriteLine(sNote);
             }
             catch (Exception)
             {
@@ -246,7 +246,7 @@ namespace update
             return xmlDoc.SelectSingleNode("//items/" + tagName);
         }
 
-        public static string GetConfigParamAttributes(string dir, string tagName, bool lower = false)
+        public static string GetConfigParamAttributes(string dir, string tagName, bool keepCase = false)
         {
             string res = null;
             try
@@ -259,7 +259,7 @@ namespace update
                 if (atr == null)
                     return res;
 
-                if (lower)
+                if (keepCase)
                     res = atr.Value;
                 else
                     res = atr.Value.ToUpper();
@@ -270,14 +270,14 @@ namespace update
             return res;
         }
 
-        public static string GetConfigParamValue(string dir, string tagName, bool lower = false)
+        public static string GetConfigParamValue(string dir, string tagName, bool keepCase = false)
         {
             string res = null;
             try
             {
                 XmlNode node = GetConfigNode(dir, tagName);
                 if ((node != null) && (node.FirstChild != null))
-                    if (lower)
+                    if (keepCase)
                         res = node.FirstChild.Value ?? string.Empty;
                     else
                         res = (node.FirstChild.Value ?? string.Empty).ToUpper();
@@ -328,9 +328,9 @@ namespace update
                     string[] verItem = verStr.Split(new[] { '.' });
                     if (verItem.Length == 3)
                     {
-                        ver = (int)Convert.ToInt32(verItem[0]);
-                        rel = (int)Convert.ToInt32(verItem[1]);
-                        bld = (int)Convert.ToInt32(verItem[2]);
+                        ver = Convert.ToInt32(verItem[0]);
+                        rel = Convert.ToInt32(verItem[1]);
+                        bld = Convert.ToInt32(verItem[2]);
                     }
                 }
 

@@ -12,7 +12,7 @@ namespace update
     {
         public byte[] DowloadBuff { get; set; }
         public bool Canceled { get; set; }
-        public Exception Exep { get; set; }
+        public Exception Error { get; set; }
         public UCWait WaitPrgs { get; set; }
         public AutoResetEvent SyncObject { get; set; }
         public Uri Url { get; set; }

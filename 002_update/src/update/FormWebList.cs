@@ -26,21 +26,21 @@ namespace update {
         private object _ServerObjectInstance;
         private DataTable _PatchesTable;
         private List<string> downloadedPathfiles = new List<string>();
-        private Boolean dRes;
+        private Boolean downloadSucceeded;
         private Version _ZvitDirVer;
         private String _ZvitDir;
         private bool _DownloadPatchesInProgress = false;
         private ComboBoxEx cbLastPatch=null;
         private System.Timers.Timer cdTimer;
-        private Type cls;
+        private Type updaterUtilsType;
         int countDown = 10;
 
         public FormWebList()
         {
             this.InitializeComponent();
 
-            var iGr = System.Drawing.Graphics.FromHwnd(this.Handle);
-            var multFact = iGr.DpiX / 96;
+            var graphics = System.Drawing.Graphics.FromHwnd(this.Handle);
+            var multFact = graphics.DpiX / 96;
 
             cbLastPatch = new ComboBoxEx();
             cbLastPatch.Parent = pnlLastPatch;
@@ -65,7 +65,6 @@ namespace update {
 
         //оновлення перевіряється за версією папки Zvit
         public FormWebList(string _ZvitDir, Version _ZvitDirVer) : this() {
-            string httpFtpDir = string.Empty;
             this._ZvitDir = _ZvitDir;
             this._ZvitDirVer = _ZvitDirVer;
             cbVerScr.Text = Utils.VersionToString(_ZvitDirVer.Major, _ZvitDirVer.Minor, _ZvitDirVer.Build);
@@ -92,11 +91,11 @@ namespace update {
         }
 
         private void DoLoadPatches(out bool hasError, out string errorInfo) {
-            const string MSG_PONLAD =  "Зачекайте будь ласка...";
+            const string MSG_PLEASE_WAIT =  "Зачекайте будь ласка...";
             _PatchesTable.Clear();
             errorInfo = String.Empty;
             hasError = false;
-            var _Wait = UCWait.ShowWait(MSG_PONLAD, this);
+            var _Wait = UCWait.ShowWait(MSG_PLEASE_WAIT, this);
             try {
                 bSPatches.DataSource = null;
 
@@ -134,7 +133,7 @@ namespace update {
         /// </summary>
         public string UnpackFileList {
             get {
-                if (dRes && !String.IsNullOrEmpty(_UpdFileNameList))
+                if (downloadSucceeded && !String.IsNullOrEmpty(_UpdFileNameList))
                     return _UpdFileNameList;
                 return String.Empty;
             }
@@ -158,10 +157,10 @@ namespace update {
                 return null;
 
             var errorInfo = String.Empty;
-            const String MSG_PONLAD = "Зачекайте будь ласка...";
+            const String MSG_PLEASE_WAIT = "Зачекайте будь ласка...";
             bool hasError = false;
             DataTable table = null;
-            var _Wait = UCWait.ShowWait(MSG_PONLAD, this);
+            var _Wait = UCWait.ShowWait(MSG_PLEASE_WAIT, this);
 
             try {
                 RunInSafeThread(() => {
@@ -346,7 +345,7 @@ namespace update {
                             webDownloadClient.DownloadDataCompleted += (s, ea) => {
                                 var state = ea.UserState as DowloadStateObject;
                                 state.Canceled = ea.Cancelled;
-                                if (ea.Error != null) state.Exep = ea.Error; else
+                                if (ea.Error != null) state.Error = ea.Error; else
                                 {
                                     try { state.DowloadBuff = ea.Result; } catch { };
                                 }
@@ -363,18 +362,18 @@ namespace update {
                                 canceled = true;
                                 throw new Exception("Процес завантаження файлу оновлення перервано.");
                             }
-                            if (state.Exep != null)
-                                throw state.Exep;
+                            if (state.Error != null)
+                                throw state.Error;
                             else {
                                 byte[] buf;
                                 Utils.RemovePathSigns(_ZvitDir, state.DowloadBuff, out buf);
 
-                                string fileName = Path.Combine(UpdDirName, filename);
+                                string filePath = Path.Combine(UpdDirName, filename);
 
-                                if (File.Exists(fileName))
-                                    File.Delete(fileName);
-                                File.WriteAllBytes(fileName, state.DowloadBuff);
-                                files.Add(fileName);
+                                if (File.Exists(filePath))
+                                    File.Delete(filePath);
+                                File.WriteAllBytes(filePath, state.DowloadBuff);
+                                files.Add(filePath);
                             }
                         }
                     }, out hasError, out errorinfo);
@@ -411,13 +410,13 @@ namespace update {
                     this.btNext.Text = string.Format("Далі ({0})", countDown);
                     this.cdTimer.Start();
                     
-                    dRes = true;
+                    downloadSucceeded = true;
                 } else {
                     btNext.Text = "Повторити";
                     lblDownloadResult.Text += Environment.NewLine +
                                              "Для того, щоб спробувати знову натисність кнопку \"Повторити\"." + Environment.NewLine +
                                              "Щоб повернутись до списку доступних оновлень натисніть кнопку \"Назад\".";
-                    dRes = false;
+                    downloadSucceeded = false;
 
                 }
             } finally {
@@ -472,9 +471,8 @@ namespace update {
                 updSize += Convert.ToUInt64(r["UPDSIZE"]);
             }
 
-            ulong a, b, c;
-            var UpdDir = UpdDirName;
-            return (WinApi.GetDiskFreeSpaceEx(UpdDir, out a, out c, out b)) ? a > updSize : false;
+            ulong freeBytesAvailable, totalFreeBytes, totalBytes;
+            return (WinApi.GetDiskFreeSpaceEx(UpdDirName, out freeBytesAvailable, out totalBytes, out totalFreeBytes)) ? freeBytesAvailable > updSize : false;
         }
 
         private byte[] DownloadData(ref WebClient webClient, UCWait wait, string url) {
@@ -500,10 +498,10 @@ namespace update {
                     Application.DoEvents();
 
                 if (!dowloadStateObject.Canceled) {
-                    if (dowloadStateObject.Exep == null)
+                    if (dowloadStateObject.Error == null)
                         ret = dowloadStateObject.DowloadBuff;
                     else
-                        throw dowloadStateObject.Exep;
+                        throw dowloadStateObject.Error;
                 }
             } catch (Exception ex) {
                 System.Windows.Forms.MessageBox.Show("Під час завантаження оновлень виникла помилка. Перевірте налаштування з'єднання.");
@@ -554,12 +552,12 @@ namespace update {
             var state = e.UserState as DowloadStateObject;
             if (state != null) {
                 if (e.Error != null)
-                    state.Exep = e.Error;
+                    state.Error = e.Error;
                 else {
                     try {
                         state.DowloadBuff = e.Result;
                         state.Canceled = e.Cancelled;
-                        state.Exep = e.Error;
+                        state.Error = e.Error;
                     } catch { }
 
                 }
@@ -700,19 +698,18 @@ namespace update {
                 catch { };
                 try
                 {
-                    int userid = UpdGlobals.UserId.HasValue ? UpdGlobals.UserId.Value : -1;
                     Assembly asmb = Assembly.LoadFile(Path.Combine(_ZvitDir, "ZVITPUBLISHEDOBJECTS.DLL"));
                     asmb = Assembly.Load(asmb.GetName());
-                    cls = asmb.GetType("ZvitPublishedObjects.Server.UpdaterUtils");
-                    if (cls != null)
+                    updaterUtilsType = asmb.GetType("ZvitPublishedObjects.Server.UpdaterUtils");
+                    if (updaterUtilsType != null)
                     {
-                        _LoadPatchesData = cls.GetMethod("PatchesList", new Type[] {  typeof(Version),
+                        _LoadPatchesData = updaterUtilsType.GetMethod("PatchesList", new Type[] {  typeof(Version),
                                                                                         typeof(Boolean),
                                                                                         typeof(IWebProxy),
                                                                                         typeof(String).MakeByRefType(),
                                                                                         typeof(bool)});
 
-                        _LoadMinPatchesData = cls.GetMethod("PatchesListForInstall", new Type[] { typeof(Version),
+                        _LoadMinPatchesData = updaterUtilsType.GetMethod("PatchesListForInstall", new Type[] { typeof(Version),
                                                                                                     typeof(Version),
                                                                                                     typeof(Boolean),
                                                                                                     typeof(IWebProxy),
@@ -852,9 +849,9 @@ namespace update {
                     updDate = string.Empty;
                     updSize = string.Empty;
                 }
-                float labelLength = e.Graphics.MeasureString(verName, e.Font).Width;
-                float valueLength = e.Graphics.MeasureString(updDate, e.Font).Width;
-                float sizeLength = e.Graphics.MeasureString(updSize, e.Font).Width;
+                float verNameWidth = e.Graphics.MeasureString(verName, e.Font).Width;
+                float dateWidth = e.Graphics.MeasureString(updDate, e.Font).Width;
+                float sizeWidth = e.Graphics.MeasureString(updSize, e.Font).Width;
 
                 //версия - в фиксированной позиции
                 using(Font bold = new Font(e.Font, FontStyle.Bold)){
@@ -863,9 +860,9 @@ namespace update {
 
                 //дата - центровка
                 e.Graphics.DrawString(updDate, e.Font, brush,
-                    e.Bounds.Left + ((float)(e.Bounds.Width - labelLength - sizeLength - valueLength) / 2) + labelLength, e.Bounds.Top);
+                    e.Bounds.Left + ((e.Bounds.Width - verNameWidth - sizeWidth - dateWidth) / 2) + verNameWidth, e.Bounds.Top);
                 //размер - до правого поля
-                e.Graphics.DrawString(updSize, e.Font, brush, e.Bounds.Right - sizeLength, e.Bounds.Top);
+                e.Graphics.DrawString(updSize, e.Font, brush, e.Bounds.Right - sizeWidth, e.Bounds.Top);
             }
             }
 
@@ -882,7 +879,7 @@ namespace update {
                 cdTimer.Stop();
                 btNext_Finish_Click(this.btNext, null);
             }
-            this.btNext.Text = string.Format("Далі ({0})", countDown); ;
+            this.btNext.Text = string.Format("Далі ({0})", countDown);
         }
     }
 }

@@ -306,7 +306,7 @@ namespace update
 
             RegistryKey ServiceCopyKey = Registry.LocalMachine.OpenSubKey(to);
             //проверить существует ли путь
-            RegistryKey localMachine = Registry.LocalMachine.OpenSubKey(from, false);
+            RegistryKey fromKey = Registry.LocalMachine.OpenSubKey(from, false);
             try
             {
                 if (ServiceCopyKey == null)
@@ -321,7 +321,7 @@ namespace update
                         {
                             return true;
                         }
-                        string CurrentKey = GetRegistryByPath(localMachine, appDir);
+                        string CurrentKey = GetRegistryByPath(fromKey, appDir);
                         if (CurrentKey != null)
                         {
                             CurrentKey = CurrentKey.Replace("HKEY_LOCAL_MACHINE\\", "");
@@ -329,7 +329,7 @@ namespace update
                             // HKEY_LOCAL_MACHINE\software\Wow6432Node\IntellectService\Svc\BusinessDoc1
                             // loses the prefix and the "from" part, leaving \Svc\BusinessDoc1. It
                             // becomes software\IntellectService\Svc\BusinessDoc1.
-                            string NewKeyPath = ServiceCopyKey.Name.Replace(@"HKEY_LOCAL_MACHINE\", "") + CurrentKey.Replace(localMachine.Name.Replace(@"HKEY_LOCAL_MACHINE\", ""), "");
+                            string NewKeyPath = ServiceCopyKey.Name.Replace(@"HKEY_LOCAL_MACHINE\", "") + CurrentKey.Replace(fromKey.Name.Replace(@"HKEY_LOCAL_MACHINE\", ""), "");
                             Registry.LocalMachine.CreateSubKey(NewKeyPath);
                             // Recorded before copying, so RevertDirect removes even a partly
                             // copied branch.
@@ -594,7 +594,7 @@ namespace update
             // Keyed by position in PATH, so the client listed earliest in PATH is tried first.
             // Example: PATH C:\x;C:\ora\c2\bin;C:\ora\c1\bin tries c2 (index 1) before c1 (index
             // 2).
-            SortedList<int, string> StringLens = new SortedList<int, string>();
+            SortedList<int, string> clientsByPathIndex = new SortedList<int, string>();
             string[] paths = path.Split(new char[] { ';' });
             string tnspath = string.Empty;
             foreach (string s in clientspathes)
@@ -607,13 +607,13 @@ namespace update
                     {
                         if (paths[i].ToUpper().Contains(s.ToUpper()))
                         {
-                            StringLens.Add(i, s);
+                            clientsByPathIndex.Add(i, s);
                             break;
                         }
                     }
                 }
             }
-            foreach (KeyValuePair<int, string> kvp in StringLens)
+            foreach (KeyValuePair<int, string> kvp in clientsByPathIndex)
             {
                 tnspath = FindTNSORA(kvp.Value);
                 if (!string.IsNullOrEmpty(tnspath))
@@ -636,10 +636,10 @@ namespace update
             {
                 using (RegistryKey k = key.OpenSubKey(n, false))
                 {
-                    string url = (string)k.GetValue("oracle_home");
-                    if (!string.IsNullOrEmpty(url))
+                    string oracleHome = (string)k.GetValue("oracle_home");
+                    if (!string.IsNullOrEmpty(oracleHome))
                     {
-                        pathes.Add(url);
+                        pathes.Add(oracleHome);
                     }
 
                     if (k.SubKeyCount > 0)

@@ -36,7 +36,7 @@ namespace update
             _UserId = userId;
             InitializeComponent();
             // The Leave handlers are wired here, not in InitializeComponent.
-            txtBoxProxyUserName.Leave += new EventHandler(cbSplitLogin_Leave);
+            txtBoxProxyUserName.Leave += new EventHandler(txtBoxProxyUserName_Leave);
             tbDomain.Leave += new EventHandler(tbDomain_Leave);
         }
 
@@ -45,7 +45,7 @@ namespace update
             IsDomainNameValid(tbDomain.Text, tbDomain);
         }
 
-        private void cbSplitLogin_Leave(object sender, EventArgs e)
+        private void txtBoxProxyUserName_Leave(object sender, EventArgs e)
         {
             string domain, userName;
             // The login is split only when the checkbox is set and the text parses into a
@@ -99,19 +99,19 @@ namespace update
                 // 0 = no proxy, 1 = system proxy, 2 = manual. When neither of the first two is
                 // checked, the getter reports 2.
                 if (rbNotUseProxy.Checked)
-                    return 0;
+                    return (int)UseProxyVarEnum.e_not_use;
                 if (rbUseSystemProxy.Checked)
-                    return 1;
-                return 2;
+                    return (int)UseProxyVarEnum.e_use_config;
+                return (int)UseProxyVarEnum.e_use_cust;
             }
             set
             {
                 // Values outside 0–2 leave the radio buttons unchanged.
                 switch (value)
                 {
-                    case 0:  rbNotUseProxy.Checked = true;  break;
-                    case 1:  rbUseSystemProxy.Checked = true;  break;
-                    case 2:  rbUseUserProxySettings.Checked = true;  break;
+                    case (int)UseProxyVarEnum.e_not_use:  rbNotUseProxy.Checked = true;  break;
+                    case (int)UseProxyVarEnum.e_use_config:  rbUseSystemProxy.Checked = true;  break;
+                    case (int)UseProxyVarEnum.e_use_cust:  rbUseUserProxySettings.Checked = true;  break;
                 }
             }
         }
@@ -150,7 +150,7 @@ namespace update
                 s = "http://" + s;
             // OK is always enabled outside manual mode. In manual mode it needs a non-empty text
             // that forms an absolute URI.
-            btOK.Enabled = ( ProxyVar != 2 || ( txtBoxProxyUrl.TextLength >= 1 && Uri.TryCreate(s, UriKind.Absolute, out url) ) );
+            btOK.Enabled = ( ProxyVar != (int)UseProxyVarEnum.e_use_cust || ( txtBoxProxyUrl.TextLength >= 1 && Uri.TryCreate(s, UriKind.Absolute, out url) ) );
         }
 
         // Закрытие формы
@@ -170,12 +170,12 @@ namespace update
         // Событие выбора переключателя
         private void rb_CheckedChanged( object sender, EventArgs e )
         {
-            bool b = ProxyVar == 2;
+            bool manual = ProxyVar == (int)UseProxyVarEnum.e_use_cust;
             // Everything except radio buttons and buttons, including labels and the split
             // checkbox, is enabled only in manual mode.
             foreach ( Control ctl in Controls )
                 if ( ! ( ctl is RadioButton || ctl is Button ) )
-                    ctl.Enabled = b;
+                    ctl.Enabled = manual;
             SetOkEnabled();
         }
 

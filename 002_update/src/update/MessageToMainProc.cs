@@ -17,10 +17,10 @@ namespace update
         {
             try
             {
-                using (var inbuff = new MemoryStream())
+                using (var stream = new MemoryStream())
                 {
-                    proxy.ToStream(inbuff);
-                    byte[] buff = inbuff.ToArray();
+                    proxy.ToStream(stream);
+                    byte[] buff = stream.ToArray();
                     SendMessage(MessageToMain.CopyDataCommand.CmdSaveUserProxy, buff);
                 }
             }
@@ -72,25 +72,25 @@ namespace update
             if (mainWinHndBuff != null)
             {
                 var hndWindow = new IntPtr(BitConverter.ToInt64(mainWinHndBuff, 0));
-                var lParap = new WinApi.COPYDATASTRUCT();
+                var copyData = new WinApi.COPYDATASTRUCT();
                 byte[] buff = new byte[paramBuff.Length + 8];
 
-                lParap.lpData = Marshal.AllocHGlobal(buff.Length);
+                copyData.lpData = Marshal.AllocHGlobal(buff.Length);
 
                 Array.Copy(BitConverter.GetBytes((uint)msgType), 0, buff, 0, 4);//Тип сообщения
                 Array.Copy(BitConverter.GetBytes((uint)paramBuff.Length), 0, buff, 4, 4); //Длина заголовка
                 Array.Copy(paramBuff, 0, buff, 8, paramBuff.Length);//Заголовок
 
-                Marshal.Copy(buff, 0, lParap.lpData, buff.Length);
-                lParap.cbData = buff.Length;
-                lParap.dwData = IntPtr.Zero;
-                IntPtr copyDataStructPtr = Marshal.AllocHGlobal(Marshal.SizeOf(lParap));
-                Marshal.StructureToPtr(lParap, copyDataStructPtr, false);
+                Marshal.Copy(buff, 0, copyData.lpData, buff.Length);
+                copyData.cbData = buff.Length;
+                copyData.dwData = IntPtr.Zero;
+                IntPtr copyDataStructPtr = Marshal.AllocHGlobal(Marshal.SizeOf(copyData));
+                Marshal.StructureToPtr(copyData, copyDataStructPtr, false);
 
                 // SendMessage blocks until the main window has handled WM_COPYDATA.
                 WinApi.SendMessage(hndWindow, WinApi.WM_COPYDATA, IntPtr.Zero, copyDataStructPtr);
                 Marshal.FreeHGlobal(copyDataStructPtr);
-                Marshal.FreeHGlobal(lParap.lpData);
+                Marshal.FreeHGlobal(copyData.lpData);
                 isOk = true;
             }
             return isOk;

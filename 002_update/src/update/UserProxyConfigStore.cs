@@ -33,10 +33,10 @@ namespace update
             userPswd = string.Empty;
             domain = string.Empty;
             isSplitLogin = true;
-            // Get returns true on failure, not on success, so b means the new interface could not
-            // be read.
-            bool b = zip.Get(userID);
-            if (!b)
+            // Get returns true on failure, not on success, so readFailed means the new interface
+            // could not be read.
+            bool readFailed = zip.Get(userID);
+            if (!readFailed)
             {
                 useProxyVar = zip.UseProxyVar;
                 proxyUrl = zip.Url;
@@ -46,7 +46,7 @@ namespace update
                 isSplitLogin = zip.SplitLoginDomainPair;
             }
             // Получение настроек прокси ч/з интерфейс старого  EZvit процесса
-            if (b && !useWorkspaceVersion)
+            if (readFailed && !useWorkspaceVersion)
             {
                 UserProxy userProxy;
                 MessageToMainProc.LoadUserProxy(out userProxy);                
@@ -180,8 +180,7 @@ namespace update
                 // LoadFile is used only to get the assembly name. Assembly.Load then loads it by
                 // that name in the normal load context, so a copy already loaded is reused.
                 Assembly classAssemble = Assembly.Load(Assembly.LoadFile(Path.Combine(UpdGlobals.ZvitDir, "ZVITPUBLISHEDOBJECTS.DLL")).GetName());
-                Type classType = classAssemble.GetType("ZvitPublishedObjects.Server.UpdaterUtils");
-                return classType;
+                return classAssemble.GetType("ZvitPublishedObjects.Server.UpdaterUtils");
             }
 
             //---------------------------------------------------------------------------

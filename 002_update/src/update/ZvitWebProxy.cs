@@ -26,9 +26,9 @@ namespace update
       wc.Proxy=ResolveProxy(userId, url);
     }
 
-    public static void SetProxy(WebRequest wc, long userId, string url)
+    public static void SetProxy(WebRequest request, long userId, string url)
     {
-      wc.Proxy=ResolveProxy(userId, url);
+      request.Proxy=ResolveProxy(userId, url);
     }
     #endregion
 
@@ -60,12 +60,12 @@ namespace update
 
     public static bool IsConnectEnabled(long userId, out string error)
     {
-      WebRequest wc= WebRequest.Create(String.IsNullOrEmpty( GBL_CHK_URL) ? CHK_URL : GBL_CHK_URL);
+      WebRequest request= WebRequest.Create(String.IsNullOrEmpty( GBL_CHK_URL) ? CHK_URL : GBL_CHK_URL);
       try
       {
-        SetProxy(wc, userId, (String.IsNullOrEmpty( GBL_CHK_URL) ? CHK_URL : GBL_CHK_URL));
-        wc.Timeout = CHK_TIMEOUT;
-        using( wc.GetResponse() )
+        SetProxy(request, userId, (String.IsNullOrEmpty( GBL_CHK_URL) ? CHK_URL : GBL_CHK_URL));
+        request.Timeout = CHK_TIMEOUT;
+        using( request.GetResponse() )
         { }
         // error is null only on success.
         error= null;
@@ -103,7 +103,7 @@ namespace update
       UserProxyConfigStore.GetConfig(userId, out proxyUsage, out proxyUrl, out userName, out userPswd, out proxyDomain, out useProxy);
 
       // A stored usage of 0 means no proxy. A null proxy makes requests connect directly.
-      if (proxyUsage == 0 )
+      if (proxyUsage == (int)SystemProxyState.None)
         return null;
 
       return ResolveUserProxy( proxyUsage, url, proxyUrl, userName, userPswd, proxyDomain );
@@ -121,7 +121,7 @@ namespace update
     }
 
     /// <summary>
-    /// Going by the code, 2 uses proxyUrl with the given or default network credentials, 1 uses the
+    /// 2 uses proxyUrl with the given or default network credentials, 1 uses the
     /// system proxy with the current user's credentials, and anything else means no proxy.
     /// </summary>
     private static IWebProxy ResolveUserProxy(int proxyUsage, string url, string proxyUrl, string userName, string userPswd, string domainP)

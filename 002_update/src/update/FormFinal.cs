@@ -124,12 +124,11 @@ namespace update
 
         private void tsSave_Click(object sender, EventArgs e)
         {
-            string verstr = verUp;
             using (SaveFileDialog sd = new SaveFileDialog())
             {
                 sd.Filter = "Документ Word (*.rtf)|*.rtf";
                 // The default file name is the version string, for example "<version>.rtf".
-                sd.FileName = verstr + ".rtf";
+                sd.FileName = verUp + ".rtf";
                 if (sd.ShowDialog() == DialogResult.OK)
                 {
                     tBoxCommentar.SaveFile(sd.FileName, RichTextBoxStreamType.RichText);

@@ -311,8 +311,7 @@ namespace update
 											// Maximum, so the value is clamped.
 											if (currPrgs > 100000) currPrgs = 100000;
 
-											ProgressChangedEventArgs e = new ProgressChangedEventArgs(currPrgs, null);
-											p.ZEvArgs.OnProgressHandler(null, e);
+											p.ZEvArgs.OnProgressHandler(null, new ProgressChangedEventArgs(currPrgs, null));
 										}
 										else
 										{

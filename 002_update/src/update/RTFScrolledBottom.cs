@@ -104,10 +104,10 @@ namespace update
 
 
             // A nonzero wParam makes the control render, not only measure.
-            IntPtr res = new IntPtr(1);
+            IntPtr render = new IntPtr(1);
             IntPtr lparam = Marshal.AllocCoTaskMem(Marshal.SizeOf(fmtRange));
             Marshal.StructureToPtr(fmtRange, lparam, false);
-            int retChar = WinApi.SendMessage(Handle, WinApi.EM_FORMATRANGE, res, lparam);
+            int retChar = WinApi.SendMessage(Handle, WinApi.EM_FORMATRANGE, render, lparam);
             Marshal.FreeCoTaskMem(lparam);
             // The HDC has to be released before the Graphics object can be used again.
             e.Graphics.ReleaseHdc(hdc);

@@ -30,7 +30,7 @@ namespace update
             this.lbCaption.Text = (verFrom + " - " + verTo + "  від ") + releaseDate.ToString(@"dd\.MM\.yyyy");
             // Bytes to MB by 1024*1024, so 5,242,880 shows as 5.00 МБ. The decimal mark follows
             // the current culture.
-            this.lbUpdSize.Text = string.Format("{0:0.00} МБ", (double)((double)releaseSize / 1024.0) / 1024.0);
+            this.lbUpdSize.Text = string.Format("{0:0.00} МБ", releaseSize / 1024.0 / 1024.0);
         }
 
         protected override void Dispose(bool disposing)
@@ -118,26 +118,26 @@ namespace update
         /// </summary>
         private void pbIcon_Paint(object sender, PaintEventArgs e)
         {
-            Brush blue;
+            Brush brush;
             switch (this._State)
             {
                 case State.Ok:
-                    blue = Brushes.Green;
+                    brush = Brushes.Green;
                     break;
 
                 case State.Wrong:
-                    blue = Brushes.Red;
+                    brush = Brushes.Red;
                     break;
 
                 default:
-                    blue = Brushes.White;
+                    brush = Brushes.White;
                     break;
             }
             Rectangle clientRectangle = this.pbIcon.ClientRectangle;
             // A 26x26 icon area shrinks to a 10x10 dot at (8,8), then shifts to (10,8).
             clientRectangle.Inflate(-8, -8);
             clientRectangle.Offset(2, 0);
-            e.Graphics.FillEllipse(blue, clientRectangle);
+            e.Graphics.FillEllipse(brush, clientRectangle);
         }
 
         public void SetCurrent(int downloaded)

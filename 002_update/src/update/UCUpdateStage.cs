@@ -25,13 +25,13 @@ namespace update
         {
             this.pictureBoxs = new PictureBox[labelText.Length];
             this.labels = new Label[labelText.Length];
-            const int sum = 30;
+            const int rowSpacing = 30;
             for (int i = 0; i < labelText.Length; i++)
             {
                 this.pictureBoxs[i] = new PictureBox();
                 // Rows are 30 px apart starting at y=30. Five rows end at 175, inside the 188 px
                 // height.
-                this.pictureBoxs[i].Location = new Point(1, (sum * (i + 1)));
+                this.pictureBoxs[i].Location = new Point(1, (rowSpacing * (i + 1)));
                 this.pictureBoxs[i].Size = new Size(0x19, 0x19);
 
                 this.pictureBoxs[i].Paint += (ob, e) =>
@@ -45,7 +45,7 @@ namespace update
                 this.labels[i] = new Label();
                 this.labels[i].Size = new Size(270, 25);
                 this.labels[i].Text = labelText[i];
-                this.labels[i].Location = new Point(25, (sum * (i + 1)));
+                this.labels[i].Location = new Point(25, (rowSpacing * (i + 1)));
                 this.labels[i].Font = new Font(this.Font.FontFamily, 10, FontStyle.Regular);
                 this.Controls.Add(this.labels[i]);
             }

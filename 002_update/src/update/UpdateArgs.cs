@@ -278,26 +278,25 @@ namespace update
         /// </summary>
         public static void ParseOldOperation(ref string operation, out int userId, out int parentPid)
         {
-            string str = operation;
-            string replace = str.Replace("/", "");
-            int startIndex = replace.IndexOf(":");
+            string code = operation.Replace("/", "");
+            int startIndex = code.IndexOf(":");
             userId = -1;
             parentPid = -1;
             if (startIndex != -1)
             {
-                if (int.TryParse(replace.Substring(startIndex + 1), out parentPid))
-                    replace = replace.Substring(0, startIndex);
+                if (int.TryParse(code.Substring(startIndex + 1), out parentPid))
+                    code = code.Substring(0, startIndex);
                 else
                     parentPid = -1;
             }
-            int num = replace.IndexOf("-");
-            if (num != -1)
+            int dashIndex = code.IndexOf("-");
+            if (dashIndex != -1)
             {
-                if (!int.TryParse(replace.Substring(num + 1), out userId))
+                if (!int.TryParse(code.Substring(dashIndex + 1), out userId))
                     userId = -1;
-                replace = replace.Substring(0, num);
+                code = code.Substring(0, dashIndex);
             }
-            operation = replace;
+            operation = code;
         }
     }
 }

@@ -536,13 +536,13 @@ namespace MELVILIA.Config
         var doc = new XmlDocument();
         doc.Load(fileName);
 
-        var level = doc.SelectSingleNode("/configuration");
-        if (level == null)
+        var conf = doc.SelectSingleNode("/configuration");
+        if (conf == null)
           return;
 
         // Enum.TryParse is case-sensitive here and also accepts numbers. For example, "INFO" and
         // "3" both give INFO, while "info" is reported as unknown.
-        var logLevel = level.Attributes?.GetNamedItem("level")?.Value;
+        var logLevel = conf.Attributes?.GetNamedItem("level")?.Value;
         if (!string.IsNullOrEmpty(logLevel))
           if (Enum.TryParse<LogLevel>(logLevel, out var lvl))
             LogLevel = lvl;

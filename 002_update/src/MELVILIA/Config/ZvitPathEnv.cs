@@ -101,11 +101,11 @@ namespace MELVILIA.Config
         {
             if (!Environment.UserInteractive)
             {
-                FieldInfo f3 = typeof(Environment).GetField("isUserNonInteractive",
+                FieldInfo nonInteractiveField = typeof(Environment).GetField("isUserNonInteractive",
                     BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.GetField);
-                if (f3 != null)
+                if (nonInteractiveField != null)
                 {
-                    f3.SetValue(null, false);
+                    nonInteractiveField.SetValue(null, false);
                 }
             }
         }

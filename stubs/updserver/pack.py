@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 """Stand-in for the vendor's package builder and update server: writes a .upd package of a
-folder (format of DESIGN section 6, as FormUnpack and FilePacker read it) and, with --server,
+folder (in the format that FormUnpack and FilePacker read) and, with --server,
 publishes it in a folder served by `python3 -m http.server --bind 127.0.0.1 PORT --directory FOLDER`.
 
 usage: pack.py SRC_DIR FROM_VERSION TO_VERSION NOTES_RTF OUT_UPD [--server FOLDER [--1c]]

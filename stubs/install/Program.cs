@@ -31,9 +31,9 @@ namespace install
             string root = FindRoot();
 
             Directory.CreateDirectory(dir);
-            foreach (string file in Directory.GetFiles(Path.Combine(root, "002_update", "bin", "Debug", "net48")))
+            foreach (string file in Directory.GetFiles(Path.Combine(root, "update", "bin", "Debug", "net48")))
                 Copy(file, dir);
-            Copy(Path.Combine(root, "001_scontrol", "bin", "Debug", "net48", "scontrol.exe"), dir);
+            Copy(Path.Combine(root, "scontrol", "bin", "Debug", "net48", "scontrol.exe"), dir);
             Copy(Path.Combine(root, "stubs", "ZvitPublishedObjects", "bin", "Debug", "net48", "ZVITPUBLISHEDOBJECTS.DLL"), dir);
             Copy(Path.Combine(root, "stubs", "ezvit", "bin", "Debug", "net48", "ezvit.exe"), dir);
 

@@ -2,7 +2,7 @@
  * winapi.c - a stand-in of the Windows API for running the updater under Mono on Linux.
  *
  * It provides the few kernel32/user32/ntdll/shell32 functions that
- * 002_update/src/MELVILIA/Common/WinApi.cs declares; mono.config maps those
+ * update/src/MELVILIA/Common/WinApi.cs declares; mono.config maps those
  * DLL names to this library. Failing functions set errno to the Windows error
  * number, which Mono hands to Marshal.GetLastWin32Error() (SetLastError = true).
  */

@@ -21,7 +21,7 @@ namespace update.Tests
         [Fact]
         public void SControlEndsWithErrorOnWrongArguments()
         {
-            string scontrol = Path.Combine(TestEnv.RepoRoot, "001_scontrol", "bin", "Debug", "net48", "scontrol.exe");
+            string scontrol = Path.Combine(TestEnv.RepoRoot, "scontrol", "bin", "Debug", "net48", "scontrol.exe");
             using (var p = TestEnv.Run("mono", "\"" + scontrol + "\" restart SVC", null))
                 Assert.Equal(1, p.ExitCode);
             using (var p = TestEnv.Run("mono", "\"" + scontrol + "\" stop", null))
